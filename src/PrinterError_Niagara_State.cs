@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Ixvera.Proglibs.Dus;
 using Ixvera.IFace.Dmmi;
 using Ixvera.IFace.AO;
+using KeyValuePair = Ixvera.IFace.Dmmi.KeyValuePair;
 
 namespace Ixvera.Dvcprx.Dmms.PrinterError {
 
@@ -167,7 +168,7 @@ internal class State {
 			Dus.Assert(kvp.Key == "code");
 			var val = 0;
 			try {
-				val = Convert.ToInt32(kvp.Value);
+				val = System.Convert.ToInt32(kvp.Value);
 			} catch (OverflowException) {
 				Dus.Fatal("Too large code sent by LUI!");
 			} catch (FormatException) {
