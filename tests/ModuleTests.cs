@@ -58,6 +58,175 @@ public class ModuleTests : IDisposable
         Assert.Null(Engine);
     }
 
+    [Fact]
+    public void Subscribe_ClientSubscribedBeforePrepareHearsBothListsAtPrepare()
+    {
+        Assert.Empty(mErrorsAtPrepare);
+        Assert.Empty(mLocationsAtPrepare);
+        Assert.Empty(mClient.Errors);
+        Assert.Empty(mClient.Locations);
+    }
+
+    [Fact]
+    public void Add_KeepsOneErrorPerCodeAndPersistsOnlyFaultAndAlert()
+    {
+        mServer.Add(new Error { Type = ErrorType.FAULT, Code = "1", Message = "old" });
+        mServer.Add(new Error { Type = ErrorType.INFO, Code = "2" });
+        mServer.Add(new Error { Type = ErrorType.ALERT, Code = "1", Message = "new" });
+
+        List<Error> errors = Next(mClient.Errors, 3);
+        Assert.Equal(new[] { "2", "1" }, errors.Select(e => e.Code));
+        Assert.Equal(ErrorType.ALERT, errors[1].Type);
+        Assert.Equal("new", errors[1].Message);
+        Assert.Equal(new[] { "1" }, PersistedCodes());
+    }
+
+    [Fact]
+    public void Clear_ByTypeAndCode_AndWithoutCodeEveryErrorOfTheType()
+    {
+        mServer.Add(new Error { Type = ErrorType.FAULT, Code = "1" });
+        mServer.Add(new Error { Type = ErrorType.FAULT, Code = "2" });
+        mServer.Add(new Error { Type = ErrorType.INFO, Code = "3" });
+        Next(mClient.Errors, 3);
+
+        mServer.Clear(ErrorType.FAULT, new OptionalString { HasValue = true, Value = "1" });
+        Assert.Equal(new[] { "2", "3" }, Next(mClient.Errors).Select(e => e.Code));
+
+        mServer.Clear(ErrorType.FAULT, new OptionalString());
+        Assert.Equal(new[] { "3" }, Next(mClient.Errors).Select(e => e.Code));
+        Assert.Empty(PersistedCodes());
+    }
+
+    [Fact]
+    public void InternalTriggers_FollowTheLocationsAndABadCodeIsRefused()
+    {
+        Engine.ErrorLocationInfo(Locations(3, 5));
+        Assert.Equal(new[] { 3, 5 }, Next(mClient.Locations));
+
+        mServer.DoAction("addInternalTrigger", Code("7"), mMonitor);
+        Assert.Equal(new[] { 3, 5, 7 }, Next(mClient.Locations));
+        Assert.True(Next(mMonitor.Results));
+
+        mServer.DoAction("addInternalTrigger", Code("x"), mMonitor);
+        mServer.DoAction("removeInternalTrigger", Code("7"), mMonitor);
+        Assert.Equal(new[] { 3, 5 }, Next(mClient.Locations));
+        Assert.True(Next(mMonitor.Results));
+        Assert.Empty(mMonitor.Results);
+    }
+
+    [Fact]
+    public void EngineActions_GoToTheEngineAndItsReplyReachesTheMonitor()
+    {
+        mServer.DoAction("clean", Code("4"), mMonitor);
+        ActionRequestData first = Next(MainNode.Instance.Requests);
+        Assert.Equal("clean", first.Name);
+        Assert.Equal("4", Assert.Single(first.Data).Value);
+        Engine.ActionRequestReady(new ActionRequestReadyData { Id = first.Id, Result = ActionRequestResultType.SUCCESS });
+        Assert.True(Next(mMonitor.Results));
+
+        mServer.DoAction("clean", new List<KeyValuePair>(), mMonitor);
+        ActionRequestData second = Next(MainNode.Instance.Requests);
+        Assert.NotEqual(first.Id, second.Id);
+        Engine.ActionRequestReady(new ActionRequestReadyData { Id = second.Id, Result = ActionRequestResultType.FAILURE });
+        Assert.False(Next(mMonitor.Results));
+
+        Engine.UnboundFrom("MainNode");
+        mServer.DoAction("clean", new List<KeyValuePair>(), mMonitor);
+        Assert.False(Next(mMonitor.Results));
+        Assert.Empty(MainNode.Instance.Requests);
+    }
+
+    [Fact]
+    public void EngineErrors_BecomeErrorsWithMriMessageCodeAndType()
+    {
+        Engine.ErrorInfo(new ErrorInfoData { TechnicalMri = "/tray", ErrorName = "Jam", ErrorLogString = "tray 2", ErrorType = EngineErrorType.WARNING, ErrorCode = 42 });
+        Error jam = Next(mClient.Errors).Last();
+        Assert.Equal(("/printer/tray", "Jam : tray 2", "42", ErrorType.WARNING), (jam.Mri, jam.Message, jam.Code, jam.Type));
+
+        Engine.ErrorInfo(new ErrorInfoData { TechnicalMri = "/", ErrorName = "PIMtray2IncorrectSheetlength", ErrorLogString = "", ErrorType = EngineErrorType.FAULT, ErrorCode = 43 });
+        Error sheet = Next(mClient.Errors).Last();
+        Assert.Equal(("/printer", "PIMtray2IncorrectSheetlength", ErrorType.FAULT), (sheet.Mri, sheet.Message, sheet.Type));
+        Assert.Equal(ErrorHint.SheetLengthTray2, sheet.HintMessage);
+        Assert.Equal(ErrorHint.None, jam.HintMessage);
+    }
+
+    [Fact]
+    public void ErrorLocations_ReachClientsAndAnEmptyListDropsChecksumErrors()
+    {
+        mServer.Add(new Error { Type = ErrorType.EngineChecksum, Code = "1" });
+        mServer.Add(new Error { Type = ErrorType.ApplicationChecksum, Code = "2" });
+        mServer.Add(new Error { Type = ErrorType.INFO, Code = "3" });
+        Next(mClient.Errors, 3);
+
+        Engine.ErrorLocationInfo(Locations(4, 6));
+        Assert.Equal(new[] { 4, 6 }, Next(mClient.Locations));
+
+        Engine.ErrorLocationInfo(Locations());
+        Assert.Equal(new[] { "3" }, Next(mClient.Errors).Select(e => e.Code));
+        Assert.Empty(Next(mClient.Locations));
+    }
+
+    [Fact]
+    public void LinkLoss_FailsPendingActionsAndClearsTheLocations()
+    {
+        Engine.ErrorLocationInfo(Locations(3, 5));
+        mServer.DoAction("addInternalTrigger", Code("7"), mMonitor);
+        Next(mClient.Locations, 2);
+        Assert.True(Next(mMonitor.Results));
+        mServer.DoAction("clean", new List<KeyValuePair>(), mMonitor);
+        Next(MainNode.Instance.Requests);
+
+        Engine.UnboundFrom("MainNode");
+
+        Assert.False(Next(mMonitor.Results));
+        Assert.Equal(new[] { 7 }, Next(mClient.Locations));
+    }
+
+    [Fact]
+    public void Persistence_FaultAndAlertSurviveARestartAndOtherTypesDoNot()
+    {
+        ErrorType[] types = { ErrorType.FAULT, ErrorType.INFO, ErrorType.WARNING, ErrorType.HEALTH, ErrorType.ALERT };
+        foreach (ErrorType type in types)
+        {
+            mServer.Add(new Error { Type = type, Code = type.ToString(), Message = "m", Mri = "/printer" });
+        }
+        Next(mClient.Errors, types.Length);
+
+        StopModule();
+        Client restarted = new Client();
+        mModule = StartModule(restarted);
+
+        List<Error> errors = Next(restarted.Errors);
+        Assert.Equal(new[] { ErrorType.FAULT, ErrorType.ALERT }, errors.Select(e => e.Type));
+        Assert.Equal(new[] { "FAULT", "ALERT" }, errors.Select(e => e.Code));
+        Assert.All(errors, e => Assert.Equal(("m", "/printer"), (e.Message, e.Mri)));
+    }
+
+    [Fact]
+    public void Eii_ConfigurePublishesTheHandedOverLocationsThenSignalsDone()
+    {
+        Engine.ErrorLocationInfo(Locations(3, 5));
+        Next(mClient.Locations);
+        Engine.UnboundFrom("MainNode");
+        Next(mClient.Locations);
+
+        EngineInformationServer eii = (EngineInformationServer)EngineInformationInterfaceConnector.Connect().GetEngineInformationServer("DmmsPrinterError");
+        Assert.True(eii.Configure().Last().Wait(Timeout));
+        Assert.Equal(new[] { 3, 5 }, eii.GetInformationItemValue("/printer/errorLocations"));
+        Assert.True(eii.Unconfigure().Last().Wait(Timeout));
+    }
+
+    [Fact]
+    public void PowerState_EveryChangeIsConfirmed()
+    {
+        int before = SsmManager.Instance.Confirmations;
+
+        SsmManager.Instance.ChangePowerState(SystemPowerStatus.STANDBY, StateTransitionReason.TIMEOUT);
+        SsmManager.Instance.ChangePowerState(SystemPowerStatus.RUNNING, StateTransitionReason.USER_REQUEST);
+
+        Assert.True(SpinWait.SpinUntil(() => SsmManager.Instance.Confirmations == before + 2, Timeout));
+    }
+
     Pri2Module StartModule(Client client)
     {
         Pri2Module module = new Pri2Module();
