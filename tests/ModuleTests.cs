@@ -84,10 +84,7 @@ public class ModuleTests : IDisposable
     [Fact]
     public void Clear_ByTypeAndCode_AndWithoutCodeEveryErrorOfTheType()
     {
-        mServer.Add(new Error { Type = ErrorType.FAULT, Code = "1" });
-        mServer.Add(new Error { Type = ErrorType.FAULT, Code = "2" });
-        mServer.Add(new Error { Type = ErrorType.INFO, Code = "3" });
-        Next(mClient.Errors, 3);
+        AddErrors(ErrorType.FAULT, ErrorType.FAULT, ErrorType.INFO);
 
         mServer.Clear(ErrorType.FAULT, new OptionalString { HasValue = true, Value = "1" });
         Assert.Equal(new[] { "2", "3" }, Next(mClient.Errors).Select(e => e.Code));
@@ -153,10 +150,7 @@ public class ModuleTests : IDisposable
     [Fact]
     public void ErrorLocations_ReachClientsAndAnEmptyListDropsChecksumErrors()
     {
-        mServer.Add(new Error { Type = ErrorType.EngineChecksum, Code = "1" });
-        mServer.Add(new Error { Type = ErrorType.ApplicationChecksum, Code = "2" });
-        mServer.Add(new Error { Type = ErrorType.INFO, Code = "3" });
-        Next(mClient.Errors, 3);
+        AddErrors(ErrorType.EngineChecksum, ErrorType.ApplicationChecksum, ErrorType.INFO);
 
         Engine.ErrorLocationInfo(Locations(4, 6));
         Assert.Equal(new[] { 4, 6 }, Next(mClient.Locations));
@@ -185,12 +179,7 @@ public class ModuleTests : IDisposable
     [Fact]
     public void Persistence_FaultAndAlertSurviveARestartAndOtherTypesDoNot()
     {
-        ErrorType[] types = { ErrorType.FAULT, ErrorType.INFO, ErrorType.WARNING, ErrorType.HEALTH, ErrorType.ALERT };
-        foreach (ErrorType type in types)
-        {
-            mServer.Add(new Error { Type = type, Code = type.ToString(), Message = "m", Mri = "/printer" });
-        }
-        Next(mClient.Errors, types.Length);
+        AddErrors(ErrorType.FAULT, ErrorType.INFO, ErrorType.WARNING, ErrorType.HEALTH, ErrorType.ALERT);
 
         StopModule();
         Client restarted = new Client();
@@ -198,7 +187,7 @@ public class ModuleTests : IDisposable
 
         List<Error> errors = Next(restarted.Errors);
         Assert.Equal(new[] { ErrorType.FAULT, ErrorType.ALERT }, errors.Select(e => e.Type));
-        Assert.Equal(new[] { "FAULT", "ALERT" }, errors.Select(e => e.Code));
+        Assert.Equal(new[] { "1", "5" }, errors.Select(e => e.Code));
         Assert.All(errors, e => Assert.Equal(("m", "/printer"), (e.Message, e.Mri)));
     }
 
@@ -225,6 +214,16 @@ public class ModuleTests : IDisposable
         SsmManager.Instance.ChangePowerState(SystemPowerStatus.RUNNING, StateTransitionReason.USER_REQUEST);
 
         Assert.True(SpinWait.SpinUntil(() => SsmManager.Instance.Confirmations == before + 2, Timeout));
+    }
+
+    /// <summary>Adds one error of each type, coded 1, 2, ... in turn, and waits until the client has heard of each.</summary>
+    void AddErrors(params ErrorType[] types)
+    {
+        for (int i = 0; i < types.Length; i++)
+        {
+            mServer.Add(new Error { Type = types[i], Code = (i + 1).ToString(), Message = "m", Mri = "/printer" });
+        }
+        Next(mClient.Errors, types.Length);
     }
 
     Pri2Module StartModule(Client client)
