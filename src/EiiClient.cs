@@ -58,13 +58,14 @@ namespace Ixvera.Dvcprx.Dmms.PrinterError
 
         /// <summary>
         /// Publishes on the active object, and SignalDone is called only after the value is set, so
-        /// the engine sees the locations before configuration completes.
+        /// the engine sees the locations before configuration completes. After Disconnect nothing is
+        /// published, but done is still signalled.
         /// </summary>
         public void ExecuteConfigureActions(IClientDoneNotification onDone)
         {
             mActiveObject.Schedule(() =>
             {
-                mEiiServer.SetInformatonItemValue("/printer/errorLocations", Locations);
+                mEiiServer?.SetInformatonItemValue("/printer/errorLocations", Locations);
                 onDone.SignalDone();
             });
         }

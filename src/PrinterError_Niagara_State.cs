@@ -107,9 +107,9 @@ internal class State {
 		InnerData.Errors.RemoveAll(e => e.Code == error.Code);
 		InnerData.Errors.Add(error);
 		// During initial loading the error is only stored: nothing is persisted and no client is
-		// notified.
+		// notified. Between Stop and Disconnect there is no persist client, so nothing is persisted.
 		if (!initial) {
-			PersistClient.PersistErrors();
+			PersistClient?.PersistErrors();
 			Notify_ErrorListChanged();
 		}
 	}
@@ -119,7 +119,7 @@ internal class State {
 		Dus.Assert(mActiveObject.IsScheduled);
 		// A null code removes every error of the given type.
 		InnerData.Errors.RemoveAll(e => e.Type == type && (code == null || e.Code == code));
-		PersistClient.PersistErrors();
+		PersistClient?.PersistErrors();
 		Notify_ErrorListChanged();
 	}
 

@@ -48,8 +48,8 @@ namespace Ixvera.Dvcprx.Dmms.PrinterError
                     mState.InnerData.HideEngineErrors = true;
                 }
                 // Each power state change is confirmed after it has been handled, including ones
-                // that change nothing here.
-                mPowerStateServer.ConfirmSystemPowerState();
+                // that change nothing here; after Disconnect there is no server left to confirm to.
+                mPowerStateServer?.ConfirmSystemPowerState();
             });
         }
     }

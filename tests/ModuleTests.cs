@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
@@ -52,8 +53,18 @@ public class ModuleTests : IDisposable
         Assert.Same(registered, registered.Get());
         Assert.NotNull(Engine);
 
-        StopModule();
+        // A management client may still add and clear between Stop and Disconnect.
+        TextWriter stderr = Console.Error;
+        StringWriter failures = new StringWriter();
+        Console.SetError(failures);
+        Run(mModule.Stop);
+        mServer.Add(new Error { Type = ErrorType.FAULT, Code = "1" });
+        mServer.Clear(ErrorType.FAULT, new OptionalString());
+        Run(mModule.Disconnect, mModule.Terminate);
+        mModule = null;
+        Console.SetError(stderr);
 
+        Assert.DoesNotContain("Exception", failures.ToString());
         Assert.Null(ServerConnector.Connect());
         Assert.Null(Engine);
     }
@@ -194,13 +205,17 @@ public class ModuleTests : IDisposable
     [Fact]
     public void Eii_ConfigurePublishesTheHandedOverLocationsThenSignalsDone()
     {
+        // The server keeps the client of the module stopped here, and asks it to configure too.
+        StopModule();
+        mModule = StartModule(mClient);
+        Next(mClient.Locations);
         Engine.ErrorLocationInfo(Locations(3, 5));
         Next(mClient.Locations);
         Engine.UnboundFrom("MainNode");
         Next(mClient.Locations);
 
         EngineInformationServer eii = (EngineInformationServer)EngineInformationInterfaceConnector.Connect().GetEngineInformationServer("DmmsPrinterError");
-        Assert.True(eii.Configure().Last().Wait(Timeout));
+        Assert.True(Task.WaitAll(eii.Configure().ToArray(), Timeout));
         Assert.Equal(new[] { 3, 5 }, eii.GetInformationItemValue("/printer/errorLocations"));
         Assert.True(eii.Unconfigure().Last().Wait(Timeout));
     }
