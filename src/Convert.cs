@@ -3,7 +3,7 @@ using System.Linq;
 
 namespace Ixvera.Dvcprx.Dmms.PrinterError
 {
-    using DmmiDmmiErrorType = Ixvera.IFace.Dmmi.ErrorType;
+    using DmmiErrorType = Ixvera.IFace.Dmmi.ErrorType;
     using CeiadapterimainnodeErrorType = Ixvera.IFace.Ceiadapterimainnode.ErrorType;
     using Ixvera.ctlrsvc.Persist.Types;
 
@@ -16,37 +16,37 @@ namespace Ixvera.Dvcprx.Dmms.PrinterError
         /// Each map must stay one-to-one, because its reverse is built with Reverse.Lookup and
         /// duplicate values would throw during static initialization.
         /// </summary>
-        public static Dictionary<DmmiDmmiErrorType,CeiadapterimainnodeErrorType> DmmiErrorType_To_CeiErrorType =
-            new Dictionary<DmmiDmmiErrorType,CeiadapterimainnodeErrorType>
+        public static Dictionary<DmmiErrorType,CeiadapterimainnodeErrorType> DmmiErrorType_To_CeiErrorType =
+            new Dictionary<DmmiErrorType,CeiadapterimainnodeErrorType>
                 {
-                    { DmmiDmmiErrorType.ALERT,   CeiadapterimainnodeErrorType.ALERT },
-                    { DmmiDmmiErrorType.FAULT,   CeiadapterimainnodeErrorType.FAULT },
-                    { DmmiDmmiErrorType.HEALTH,  CeiadapterimainnodeErrorType.HEALTH },
-                    { DmmiDmmiErrorType.INFO,    CeiadapterimainnodeErrorType.INFO },
-                    { DmmiDmmiErrorType.WARNING, CeiadapterimainnodeErrorType.WARNING }
+                    { DmmiErrorType.ALERT,   CeiadapterimainnodeErrorType.ALERT },
+                    { DmmiErrorType.FAULT,   CeiadapterimainnodeErrorType.FAULT },
+                    { DmmiErrorType.HEALTH,  CeiadapterimainnodeErrorType.HEALTH },
+                    { DmmiErrorType.INFO,    CeiadapterimainnodeErrorType.INFO },
+                    { DmmiErrorType.WARNING, CeiadapterimainnodeErrorType.WARNING }
                 };
 
         /// <summary>
         /// Static field initializers run in text order, so the forward map must be declared above
         /// its reverse or Lookup receives null.
         /// </summary>
-        public static Dictionary<CeiadapterimainnodeErrorType,DmmiDmmiErrorType> CeiErrorType_To_DmmiErrorType =
+        public static Dictionary<CeiadapterimainnodeErrorType,DmmiErrorType> CeiErrorType_To_DmmiErrorType =
             Reverse.Lookup(DmmiErrorType_To_CeiErrorType);
 
-        public static Dictionary<DmmiDmmiErrorType,RemErrorTypeEnum> DmmiErrorType_To_RemErrorTypeEnum =
-            new Dictionary<DmmiDmmiErrorType,RemErrorTypeEnum>
+        public static Dictionary<DmmiErrorType,RemErrorTypeEnum> DmmiErrorType_To_RemErrorTypeEnum =
+            new Dictionary<DmmiErrorType,RemErrorTypeEnum>
                 {
-                    { DmmiDmmiErrorType.ALERT,   RemErrorTypeEnum.REM_ERR_TYPE_ALERT },
-                    { DmmiDmmiErrorType.FAULT,   RemErrorTypeEnum.REM_ERR_TYPE_FAULT },
-                    { DmmiDmmiErrorType.HEALTH,  RemErrorTypeEnum.REM_ERR_TYPE_HEALTH },
-                    { DmmiDmmiErrorType.INFO,    RemErrorTypeEnum.REM_ERR_TYPE_INFO },
-                    { DmmiDmmiErrorType.WARNING, RemErrorTypeEnum.REM_ERR_TYPE_WARNING }
+                    { DmmiErrorType.ALERT,   RemErrorTypeEnum.REM_ERR_TYPE_ALERT },
+                    { DmmiErrorType.FAULT,   RemErrorTypeEnum.REM_ERR_TYPE_FAULT },
+                    { DmmiErrorType.HEALTH,  RemErrorTypeEnum.REM_ERR_TYPE_HEALTH },
+                    { DmmiErrorType.INFO,    RemErrorTypeEnum.REM_ERR_TYPE_INFO },
+                    { DmmiErrorType.WARNING, RemErrorTypeEnum.REM_ERR_TYPE_WARNING }
                 };
 
         /// <summary>
         /// Used when reading persisted errors; a stored type with no entry here throws on read.
         /// </summary>
-        public static Dictionary<RemErrorTypeEnum,DmmiDmmiErrorType> RemErrorTypeEnum_To_DmmiErrorType =
+        public static Dictionary<RemErrorTypeEnum,DmmiErrorType> RemErrorTypeEnum_To_DmmiErrorType =
             Reverse.Lookup(DmmiErrorType_To_RemErrorTypeEnum);
     }
 }
