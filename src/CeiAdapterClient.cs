@@ -8,8 +8,6 @@ using Ixvera.Proglibs.Dus;
 using DmmiKeyValuePair = Ixvera.IFace.Dmmi.KeyValuePair;
 using CeiadapterimainnodeKeyValuePair = Ixvera.IFace.Ceiadapterimainnode.KeyValuePair;
 
-using sIISubsHandle = System.String;
-
 namespace Ixvera.Dvcprx.Dmms.PrinterError
 {
     /// <summary>
