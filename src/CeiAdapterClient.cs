@@ -91,15 +91,15 @@ namespace Ixvera.Dvcprx.Dmms.PrinterError
 
             // Copies each pair into the adapter's own key-value type; an empty list sends a
             // request with no data.
-            KeyValuePairs kvpsEvents = new KeyValuePairs();
+            KeyValuePairs ceiKvps = new KeyValuePairs();
             foreach (DmmiKeyValuePair kvp in kvps)
             {
-                CeiadapterimainnodeKeyValuePair kvpEvent = new CeiadapterimainnodeKeyValuePair();
-                kvpEvent.Key = kvp.Key;
-                kvpEvent.Value = kvp.Value;
-                kvpsEvents.Add(kvpEvent);
+                CeiadapterimainnodeKeyValuePair ceiKvp = new CeiadapterimainnodeKeyValuePair();
+                ceiKvp.Key = kvp.Key;
+                ceiKvp.Value = kvp.Value;
+                ceiKvps.Add(ceiKvp);
             }
-            request.Data = kvpsEvents;
+            request.Data = ceiKvps;
 
             mErrorProtocolServer.ActionRequest(request);
         }
@@ -109,11 +109,11 @@ namespace Ixvera.Dvcprx.Dmms.PrinterError
             mActiveObject.Schedule(() =>
             {
                 List<DmmiKeyValuePair> kvps = new List<DmmiKeyValuePair>();
-                foreach (CeiadapterimainnodeKeyValuePair kvpEvent in data.Data)
+                foreach (CeiadapterimainnodeKeyValuePair ceiKvp in data.Data)
                 {
                     DmmiKeyValuePair kvp = new DmmiKeyValuePair();
-                    kvp.Key = kvpEvent.Key;
-                    kvp.Value = kvpEvent.Value;
+                    kvp.Key = ceiKvp.Key;
+                    kvp.Value = ceiKvp.Value;
                     kvps.Add(kvp);
                 }
 
