@@ -15,12 +15,12 @@ internal class State {
 	/// </summary>
 	internal State(IActiveObject activeObject) {
 		mActiveObject = activeObject;
-		mInner = mActiveObject.CreateInner<object>(new Inner());
+		mInner = mActiveObject.CreateInner(new Inner());
 	}
 
 	IActiveObject mActiveObject;
-	internal Inner InnerData { get { return (Inner)mInner.Value; } }
-	Inner<object> mInner;
+	internal Inner InnerData { get { return mInner.Value; } }
+	Inner<Inner> mInner;
 
 	internal CeiAdapterClient CeiAdapterClient;
 	internal EiiClient EiiClient;
@@ -101,7 +101,6 @@ internal class State {
 		Dus.Assert(error != null, "error not initialized");
 		Dus.Assert(mActiveObject.IsScheduled);
 		Dus.Trace2(error.ToString());
-		Dus.Assert(mActiveObject.IsScheduled);
 		// Only one error is kept per code. A new error replaces any earlier one with the same
 		// code, whatever its type, and moves to the end of the list.
 		InnerData.Errors.RemoveAll(e => e.Code == error.Code);
@@ -192,7 +191,7 @@ internal class State {
 					Dus.Assert(InnerData.Triggers.Contains(trigger));
 				});
 			} else {
-				Dus.Assert((name.ToLower().StartsWith("remove")));
+				Dus.Assert(name.ToLower().StartsWith("remove"));
 				HandleInternalTriggerChange(data,trigger => {
 					Dus.Assert(InnerData.Triggers.Contains(trigger),String.Format("Trigger not set {0}",trigger));
 					InnerData.Triggers.Remove(trigger);
