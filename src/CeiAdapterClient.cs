@@ -142,7 +142,7 @@ namespace Ixvera.Dvcprx.Dmms.PrinterError
                 // The indexer throws KeyNotFoundException for an error type that has no entry in
                 // the conversion table.
                 mState.AddError(
-                    Ixvera.Dvcprx.Dmms.PrinterError.Convert.CeiErrorType_To_DmmiErrorType[data.ErrorType],
+                    Convert.CeiErrorType_To_DmmiErrorType[data.ErrorType],
                     data.ErrorCode.ToString(),
                     message,
                     resource,

@@ -46,7 +46,7 @@ namespace Ixvera.Dvcprx.Dmms.PrinterError
                 // The last argument marks these errors as coming from persistence, unlike live
                 // errors, which pass false.
                 mState.AddError(
-                    Ixvera.Dvcprx.Dmms.PrinterError.Convert.RemErrorTypeEnum_To_DmmiErrorType[(RemErrorTypeEnum)e.GetIntAttribute(212)],
+                    Convert.RemErrorTypeEnum_To_DmmiErrorType[(RemErrorTypeEnum)e.GetIntAttribute(212)],
                     e.GetStringAttribute(133),
                     e.GetStringAttribute(238),
                     e.GetStringAttribute(438),
@@ -76,7 +76,7 @@ namespace Ixvera.Dvcprx.Dmms.PrinterError
                     IResource error = mServerSession.CreateResource(61, properties, out success);
                     Dus.Trace(e.ToString());
                     // The attribute numbers must match the ones ReadPersistedErrors reads back.
-                    error.SetIntAttribute(212, (int)Ixvera.Dvcprx.Dmms.PrinterError.Convert.DmmiErrorType_To_RemErrorTypeEnum[e.Type]);
+                    error.SetIntAttribute(212, (int)Convert.DmmiErrorType_To_RemErrorTypeEnum[e.Type]);
                     error.SetStringAttribute(133, e.Code);
                     error.SetStringAttribute(238, e.Message);
                     error.SetStringAttribute(438, e.Mri);
