@@ -96,7 +96,7 @@ namespace Ixvera.Dvcprx.Dmms.PrinterError
             orcs.GetAllChildResources().ForEach(res_value =>
             {
                 string orc = res_value.GetStringAttribute(133);
-                Dus.Trace(orc);
+                Dus.Trace(orc.ToString());
                 Orcs.Add(orc);
             });
         }
